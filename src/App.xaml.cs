@@ -19,7 +19,7 @@ namespace IoTToolkit {
 #endif
             // 添加符合.NET规范的资源文件
             (EnumStringConverter.Default.ResourceManager as CascadingResourceManager)
-                .Add(IOTToolkit.Properties.Resources.ResourceManager);
+                .Add(IoTToolkit.Properties.Resources.ResourceManager);
         }
 
         /// <summary>

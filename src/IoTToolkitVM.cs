@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools.Extension;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,0 +1,20 @@
+namespace IoTToolkit.Properties {
+    
+    
+    /// <summary>
+    /// The resources of Resources.resx
+    /// </summary>
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (resourceMan == null) {
+                    resourceMan = new global::System.Resources.ResourceManager("IoTToolkit.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+    }
+}
