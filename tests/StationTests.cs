@@ -58,7 +58,7 @@ namespace IoTToolkit.Tests {
             var shortState = IoTCommand.Format(CommandType.StateFeedback, 1, 2, 0, 1, 1, 0, 0, 0, 0, 0);
             foreach (var message in new[] { new byte[] { 0xAA, 0xAA, 1 }, shortState }) {
                 peer.Send(message, message.Length, "127.0.0.1", 10000);
-                Assert.True(errors.TryTake(out var error, 2000));
+                Assert.True(errors.TryTake(out _, 2000));
             }
             Assert.Empty(states);
         }
