@@ -10,14 +10,13 @@ namespace IoTToolkit.Tests {
     /// The station jobs through IoTCommunicator, on the settings' default addresses, against the station stand-in
     /// </summary>
     public class StationTests : IDisposable {
-        private readonly string configFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
         private readonly Station station = new Station(9999);
         private readonly IoTCommunicator communicator;
         private readonly BlockingCollection<IoTState> states = new BlockingCollection<IoTState>();
         private readonly BlockingCollection<ErrorOccurredEventArgs> errors = new BlockingCollection<ErrorOccurredEventArgs>();
 
         public StationTests() {
-            var config = new IoTToolkitConfig(configFile);
+            var config = new IoTToolkitConfig(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"));
             communicator = new IoTCommunicator(config.SocketConfig) { DefaultTimeout = config.DefaultTimeout };
             communicator.StateReceived += (sender, e) => states.Add(e.State);
             communicator.ErrorOccurred += (sender, e) => errors.Add(e);
