@@ -67,6 +67,7 @@ namespace IoTToolkit {
             Index = index;
             IsReply = GetIsReply(Type);
 
+            CreateTime = DateTime.Now;
             WaitReplyHandle = new AutoResetEvent(false);
 
             Content = content;

@@ -86,13 +86,16 @@ namespace IoTToolkit {
         }
 
         protected virtual void OnReplyReceived(IoTCommand command) {
-            var wait = WaitingReplyCmds.Values.FirstOrDefault();
-            if (wait != null) {
-                wait.Response = command;
-                wait.WaitReplyHandle.Set();
-            }
-            else {
-                OnReplyUnhandledEvent?.Invoke(this, null);
+            // Under the dictionary's lock, so that a timed-out command is not disposed while it is set
+            lock (WaitingReplyCmds.DicLocker) {
+                WaitingReplyCmds.TryGetValue(command.Index, out var wait);
+                if (wait != null) {
+                    wait.Response = command;
+                    wait.WaitReplyHandle.Set();
+                }
+                else {
+                    OnReplyUnhandledEvent?.Invoke(this, null);
+                }
             }
         }
 
@@ -116,15 +119,19 @@ namespace IoTToolkit {
             WaitingReplyCmds.Add(command.Index, command);
             bool ret = false;
             IoTCommand result = null;
-            for (int i = 0; i < retryTimes; ++i) {
-                SendMesssage(command.FrameData);
-                ret = command.WaitReplyHandle.WaitOne(timeout ?? DefaultTimeout);
-                if (ret) {
-                    result = command.Response;
-                    break;
+            try {
+                for (int i = 0; i < retryTimes; ++i) {
+                    SendMesssage(command.FrameData);
+                    ret = command.WaitReplyHandle.WaitOne(timeout ?? DefaultTimeout);
+                    if (ret) {
+                        result = command.Response;
+                        break;
+                    }
                 }
             }
-            WaitingReplyCmds.RemoveAndDispose(command.Index);
+            finally {
+                WaitingReplyCmds.RemoveAndDispose(command.Index);
+            }
             if (!ret && throwTimeout)
                 throw new ReplyTimeoutException();
             return result;
@@ -181,7 +188,7 @@ namespace IoTToolkit {
         #endregion
     }
     public class WaitingReplyCmdDic : Dictionary<uint, IoTCommand> {
-        private object DicLocker = new object();
+        internal object DicLocker = new object();
 
         /// <summary>
         /// 最大缓存数量

@@ -38,15 +38,17 @@ namespace IoTToolkit
 		protected override void OnWindowClosed()
 		{
 			base.OnWindowClosed();
+			DisconnectCmdEx();
 			Config.Save();
 		}
 
 		private void Communicator_ErrorOccurred(object sender, ErrorOccurredEventArgs e)
 		{
 			LogHelper.Exception("Communicator_ErrorOccurred", e.Exception);
-			HandyControl.Controls.MessageBox.Show((System.Windows.Window) View,
+			// Raised on the receive thread; the message box belongs to the window's thread
+			Dispatcher.Invoke(() => HandyControl.Controls.MessageBox.Show((System.Windows.Window) View,
 				$"接收数据时发生错误：{e.Message}：{e.Exception}", "注意", System.Windows.MessageBoxButton.OK,
-				System.Windows.MessageBoxImage.Warning);
+				System.Windows.MessageBoxImage.Warning));
 		}
 
 		/// <summary>
@@ -128,9 +130,8 @@ namespace IoTToolkit
 			if (Communicator != null)
 			{
 				Communicator.Disconnect();
-				// Only ErrorOccurred is unhooked here; StateReceived stays attached to the
-				// discarded instance.
 				Communicator.ErrorOccurred -= Communicator_ErrorOccurred;
+				Communicator.StateReceived -= Communicator_StateReceived;
 				Communicator               =  null;
 			}
 			Connected = false;

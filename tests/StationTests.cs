@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using ConveyorStation;
 using Xunit;
 
@@ -67,6 +69,31 @@ namespace IoTToolkit.Tests {
             station.Dispose();
 
             Assert.Throws<ReplyTimeoutException>(() => communicator.ReadParameter(1));
+        }
+
+        [Fact]
+        public async Task LateReplyIsNotTakenForTheNextRequest() {
+            station.Dispose();
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 9999));
+            var reading = Task.Run(() => communicator.ReadParameter(2));
+            var sender = new IPEndPoint(IPAddress.Any, 0);
+            var index = BitConverter.ToUInt32(peer.Receive(ref sender), 2);
+            foreach (var (replyIndex, stationNo) in new[] { (index - 1, (ushort)1), (index, (ushort)2) }) {
+                var reply = IoTCommand.Format(CommandType.ReadParameterRe, replyIndex, new IoTParameter { StationNo = stationNo }.CurrentData);
+                peer.Send(reply, reply.Length, sender);
+            }
+            Assert.Equal(2, (await reading).StationNo);
+        }
+
+        [Fact]
+        public void FailedSendLeavesNoCommandWaiting() {
+            communicator.Disconnect();
+            Assert.Throws<NullReferenceException>(() => communicator.ReadParameter(1));
+
+            var unhandled = false;
+            communicator.OnReplyUnhandledEvent += (sender, e) => unhandled = true;
+            communicator.OnMessageReveived(IoTCommand.Format(CommandType.ReadParameterRe, 1, new IoTParameter().CurrentData));
+            Assert.True(unhandled);
         }
 
         private IoTState NextState() {

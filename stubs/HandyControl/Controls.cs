@@ -146,11 +146,11 @@ namespace HandyControl.Controls {
 
     public static class MessageBox {
         /// <summary>
-        /// Shows WPF's message box over the owner, on the owner's UI thread
+        /// Shows WPF's message box over the owner; call it on the owner's UI thread
         /// </summary>
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption = "",
             MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None) {
-            return owner.Dispatcher.Invoke(() => System.Windows.MessageBox.Show(owner, messageBoxText, caption, button, icon));
+            return System.Windows.MessageBox.Show(owner, messageBoxText, caption, button, icon);
         }
     }
 }
