@@ -64,10 +64,10 @@ namespace IoTToolkit {
         }
         #region Message
         private void Client_MessageReceived(object sender, SocketMessageEventArgs e) {
-            OnMessageReveived(e.Data);
+            OnMessageReceived(e.Data);
         }
 
-        public void OnMessageReveived(byte[] frameData) {
+        public void OnMessageReceived(byte[] frameData) {
             if (!IoTCommand.GetIsValid(frameData))
                 RaiseErrorOccurred("Message not valid");
             else {
@@ -76,10 +76,10 @@ namespace IoTToolkit {
                     OnReplyReceived(command);
                 else {
                     try {
-                        OnCommandReveived(command);
+                        OnCommandReceived(command);
                     }
                     catch (Exception ex) {
-                        RaiseErrorOccurred(nameof(OnCommandReveived), ex, command);
+                        RaiseErrorOccurred(nameof(OnCommandReceived), ex, command);
                     }
                 }
             }
@@ -99,7 +99,7 @@ namespace IoTToolkit {
             }
         }
 
-        protected void OnCommandReveived(IoTCommand command) {
+        protected void OnCommandReceived(IoTCommand command) {
             switch (command.Type) {
                 case CommandType.StateFeedback: {
                         StateReceived?.Invoke(this, new StateReceivedEventArgs(new IoTState(command.Content)));
@@ -121,7 +121,7 @@ namespace IoTToolkit {
             IoTCommand result = null;
             try {
                 for (int i = 0; i < retryTimes; ++i) {
-                    SendMesssage(command.FrameData);
+                    SendMessage(command.FrameData);
                     ret = command.WaitReplyHandle.WaitOne(timeout ?? DefaultTimeout);
                     if (ret) {
                         result = command.Response;
@@ -143,11 +143,11 @@ namespace IoTToolkit {
 
         private IoTCommand SendCommandNoReply(CommandType cmd, uint index, byte[] data) {
             var command = new IoTCommand(cmd, index, data);
-            SendMesssage(command.FrameData);
+            SendMessage(command.FrameData);
             return command;
         }
 
-        protected void SendMesssage(byte[] msg) {
+        protected void SendMessage(byte[] msg) {
             Client.Send(msg);
         }
 

@@ -90,7 +90,7 @@ namespace IoTToolkit {
             get => autoSpeed;
             set {
                 SetProperty(ref autoSpeed, value);
-                MeargeFuncSelectSwitch();
+                MergeFuncSelectSwitch();
             }
         }
 
@@ -103,7 +103,7 @@ namespace IoTToolkit {
             get => linkage;
             set {
                 SetProperty(ref linkage, value);
-                MeargeFuncSelectSwitch();
+                MergeFuncSelectSwitch();
             }
         }
 
@@ -116,7 +116,7 @@ namespace IoTToolkit {
             get => blockDetection;
             set {
                 SetProperty(ref blockDetection, value);
-                MeargeFuncSelectSwitch();
+                MergeFuncSelectSwitch();
             }
         }
 
@@ -134,11 +134,11 @@ namespace IoTToolkit {
             get => linkageSignalType;
             set {
                 SetProperty(ref linkageSignalType, value);
-                MeargeFuncSelectSwitch();
+                MergeFuncSelectSwitch();
             }
         }
 
-        private void MeargeFuncSelectSwitch() {
+        private void MergeFuncSelectSwitch() {
             FuncSelectSwitch temp = FuncSelectSwitch.None;
             if (AutoSpeed)
                 temp |= FuncSelectSwitch.AutoSpeed;

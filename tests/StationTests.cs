@@ -92,7 +92,7 @@ namespace IoTToolkit.Tests {
 
             var unhandled = false;
             communicator.OnReplyUnhandledEvent += (sender, e) => unhandled = true;
-            communicator.OnMessageReveived(IoTCommand.Format(CommandType.ReadParameterRe, 1, new IoTParameter().CurrentData));
+            communicator.OnMessageReceived(IoTCommand.Format(CommandType.ReadParameterRe, 1, new IoTParameter().CurrentData));
             Assert.True(unhandled);
         }
 
