@@ -73,9 +73,9 @@ namespace IoTToolkit
 				{
 					// Station number is the key, so each station appears at most once in the list
 					// while merging.
-					var siT = StateItems.FirstOrDefault(x => x.StationNo == item.StationNo);
-					if (siT!=null)
-						siT.Update(item);
+					var existing = StateItems.FirstOrDefault(x => x.StationNo == item.StationNo);
+					if (existing!=null)
+						existing.Update(item);
 					else
 						Dispatcher.Invoke(() => StateItems.Add(item));
 				}
