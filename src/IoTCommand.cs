@@ -59,7 +59,7 @@ namespace IoTToolkit {
             Length = GetFrameLength(frameData);
             IsReply = GetIsReply(Type);
             FrameData = frameData;
-            Content = frameData.Skip(11).Take(frameData.Length - 11).ToArray();
+            Content = frameData.Skip(MinProtocolLength).Take(frameData.Length - MinProtocolLength).ToArray();
         }
 
         public IoTCommand(CommandType cmd, uint index, params byte[] content) {
@@ -93,7 +93,7 @@ namespace IoTToolkit {
             // 包数据
             if (data != null) {
                 for (int i = 0; i < data.Length; i++)
-                    buff[11 + i] = data[i];
+                    buff[MinProtocolLength + i] = data[i];
             }
             // 异或检验
             buff[8] = XOR(buff);
