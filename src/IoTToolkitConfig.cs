@@ -22,7 +22,7 @@ namespace IoTToolkit
 		{
 			// The socket settings share the same file under this section; loading is deferred
 			// until the sub-config is registered so Load fills both.
-			SocketConfig  = (SocketConfig)(AddSubConfig(new SocketConfig(configFile, SectionPath, false)));
+			SocketConfig  = (SocketConfig)AddSubConfig(new SocketConfig(configFile, SectionPath, false));
 			if (loadXML) Load();
 
 			// Empty or zero values from a fresh file fall back to loopback, local port 10000 and
